@@ -595,6 +595,7 @@ namespace diffPercent
         }
         static void Main(string[] args)
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             #region начальная инициализация
             int percentTrust=101; // ПРОЦЕНТ ДОВЕРИЯ 
 
@@ -737,12 +738,3 @@ namespace diffPercent
 
 }
 
-
-
-namespace DiffMatchPatch
-{
-    public enum Operation
-    {
-        DELETE, INSERT, EQUAL
-    }
-}
