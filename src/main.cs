@@ -705,7 +705,7 @@ namespace diffPercent
                         sqlC.addErrText(row.errText, row.count,  maxParedaeCode, row.app);
                         if (maxParead != 100)
                         {
-                            sqlC.addTechDebtErr(techDebtErrFromBD, new techDebtErr()
+                            techDebtErrFromBD = sqlC.addTechDebtErr(techDebtErrFromBD, new techDebtErr()
                             {
                                 errText = row.errText,
                                 code = maxParedaeCode

@@ -103,5 +103,19 @@ namespace diffPercent.Tests
             Assert.Equal(new object[] { errors[2][0], 1L, "CASH", 2L }, errors[3]);
             Assert.DoesNotContain(errors[4][0], new[] { errors[0][0], errors[2][0] });
         }
+
+        [Fact]
+        public void VariantMatchedEarlierInTheLoadIsMatchedByLaterErrors()
+        {
+            // B scores 92 against A, C scores 84 against B and 79 against A.
+            Load(Log("13.12.2026",
+                (1, "PAY", "Payment document was not saved: the debit account is closed for operations"),
+                (1, "PAY", "Payment document was not saved: the credit account is blocked for operations"),
+                (1, "PAY", "Payment order was not saved: the credit account is blocked for transfers")));
+
+            List<object[]> errors = Errors();
+            Assert.Equal(3, errors.Count);
+            Assert.All(errors, error => Assert.Equal(errors[0][0], error[0]));
+        }
     }
 }
