@@ -155,18 +155,18 @@ namespace diffPercent
                     cmd.CommandText = "Z$DEV_TECH_ERR_I.getListTechDebtErr";
                     cmd.BindByName = true;
 
-                    OracleParameter idForSearch = new OracleParameter();
+                    OracleParameter idForSearch;
                     idForSearch = cmd.Parameters.Add("pIdForSearch", OracleDbType.Int64, System.Data.ParameterDirection.InputOutput);
                     idForSearch.Value = maxIdInQueue;
 
-                    OracleParameter refErr = new OracleParameter();
+                    OracleParameter refErr;
                     refErr = cmd.Parameters.Add("pRefDevTech", OracleDbType.Int64, System.Data.ParameterDirection.Output);
 
-                    OracleParameter pErrText = new OracleParameter();
+                    OracleParameter pErrText;
                     pErrText = cmd.Parameters.Add("pTextErr", OracleDbType.Varchar2, 32767);
                     pErrText.Direction = System.Data.ParameterDirection.Output;
 
-                    OracleParameter pIsEnd = new OracleParameter();
+                    OracleParameter pIsEnd;
                     pIsEnd = cmd.Parameters.Add("pIsEnd", OracleDbType.Varchar2, 1);
                     pIsEnd.Direction = System.Data.ParameterDirection.Output;
 
@@ -181,13 +181,11 @@ namespace diffPercent
                         string ppRefErr = refErr.Value.ToString();
                         string ppTextErr = pErrText.Value.ToString();
                         if (notEnd) {
-                            techDebtErr Test = new techDebtErr()
+                            techDebtErrFromBD = addTechDebtErr(techDebtErrFromBD, new techDebtErr()
                             {
                                 code = ppRefErr,
                                 errText = ppTextErr
-                            };
-
-                            techDebtErrFromBD = addTechDebtErr(techDebtErrFromBD, Test);
+                            });
 
                         }
                     }
@@ -216,21 +214,19 @@ namespace diffPercent
             {
                 if (first)
                 {
-                     techDebtErr dd = new techDebtErr()
+                    TechDebtErrFromBDTemp[0] = new techDebtErr()
                     {
                         code = row.code,
                         errText = row.errText
                     };
-                    TechDebtErrFromBDTemp[0] = dd;
                     first = false;
                 } 
                 else { 
-                   techDebtErr dd = new techDebtErr()
+                    TechDebtErrFromBDTemp = addTechDebtErr(TechDebtErrFromBDTemp, new techDebtErr()
                     {
                         code = row.code,
                         errText = row.errText
-                    };
-                    TechDebtErrFromBDTemp = addTechDebtErr(TechDebtErrFromBDTemp, dd); 
+                    });
                 }
             }
             return TechDebtErrFromBDTemp;
@@ -246,7 +242,6 @@ namespace diffPercent
                 OracleClob ocTextBlock = new OracleClob(con);
                 // The whole log is written to a temporary CLOB as characters.
                 ocTextBlock.Write(pSourceFile.ToArray(), 0, pSourceFile.Length);
-                OracleParameter yy = new OracleParameter();
 
                 cmd.Parameters.Add("pFile", OracleDbType.Clob, System.Data.ParameterDirection.Input).Value = ocTextBlock;
 
@@ -287,7 +282,7 @@ namespace diffPercent
                 cmd.CommandText = "Z$DEV_TECH_ERR_I.addTechDebtErr";
                 cmd.BindByName = true;
 
-                    OracleParameter pGet = new OracleParameter();
+                    OracleParameter pGet;
                     pGet = cmd.Parameters.Add("pRefDevTech", OracleDbType.Int64, System.Data.ParameterDirection.InputOutput);
                     // The code is sent in and read back. Null means no known error, and the
                     // procedure returns the code it used.
@@ -400,15 +395,15 @@ namespace diffPercent
                     cmd.CommandText = "Z$DEV_TECH_REGEXP_I.getListRegexp";
                     cmd.BindByName = true;
 
-                    OracleParameter idForSearch = new OracleParameter();
+                    OracleParameter idForSearch;
                     idForSearch = cmd.Parameters.Add("pIdForSearch", OracleDbType.Int64, System.Data.ParameterDirection.InputOutput);
                     idForSearch.Value = IdForProperty;
 
-                    OracleParameter regexp = new OracleParameter();
+                    OracleParameter regexp;
                     regexp = cmd.Parameters.Add("pRegexpPatern", OracleDbType.Varchar2,32767);
                     regexp.Direction = System.Data.ParameterDirection.Output;
 
-                    OracleParameter pIsEnd = new OracleParameter();
+                    OracleParameter pIsEnd;
                     pIsEnd = cmd.Parameters.Add("pIsEnd", OracleDbType.Varchar2, 1);
                     pIsEnd.Direction = System.Data.ParameterDirection.Output;
 
@@ -475,8 +470,8 @@ namespace diffPercent
 
             // The log is split on the count marker. The text before the first marker is the
             // header, and each later chunk describes one error.
-            System.String[] separator = { "Количество ошибок:" };
-            System.String[] arr = pText.Split(separator,StringSplitOptions.None);
+            string[] separator = { "Количество ошибок:" };
+            string[] arr = pText.Split(separator,StringSplitOptions.None);
 
             techDebtErrFromFile[] techDebtErrFromFile = new techDebtErrFromFile[1];
 
@@ -520,7 +515,6 @@ namespace diffPercent
                         app = app
 
                     });
-                    s.Substring(0, s.IndexOf('\n')).Trim();
                 }
                 i++;
             }
@@ -589,7 +583,7 @@ namespace diffPercent
             // Returns the share of the longer masked text that is not deleted by the diff. For
             // example, a longer text of 200 characters with 30 deleted characters scores 100 -
             // 30/200*100 = 85. If both masked texts are empty, this is 0/0, which gives NaN.
-            return (100.0 - (Convert.ToDouble(cntEqual) / Convert.ToDouble(lenString)) * 100);
+            return (100.0 - (Convert.ToDouble(cntEqual) / lenString) * 100);
 
 
         }

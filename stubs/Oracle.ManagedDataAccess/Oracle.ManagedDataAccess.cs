@@ -149,10 +149,6 @@ namespace Oracle.ManagedDataAccess.Client
         public ParameterDirection Direction { get; set; } = ParameterDirection.Input;
         public object Value { get; set; }
 
-        public OracleParameter()
-        {
-        }
-
         public OracleParameter(string name, OracleDbType type)
         {
             ParameterName = name;
