@@ -535,13 +535,13 @@ namespace diffPercent
             // Every pattern is replaced by a space in both texts, so variable parts such as ids or
             // dates do not lower the score. A null entry is skipped. GetRegexPaterns leaves slot 0
             // null when the database returns no pattern.
-            foreach (string paternRegisp in regexpPaterns) {
-                if (paternRegisp == null)
+            foreach (string regexpPatern in regexpPaterns) {
+                if (regexpPatern == null)
                     continue;
                 // Patterns apply in the order the database returned them, and each later pattern
                 // sees the output of the earlier ones.
-                str1t = System.Text.RegularExpressions.Regex.Replace(str1t, paternRegisp, " ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                str2t = System.Text.RegularExpressions.Regex.Replace(str2t, paternRegisp, " ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                str1t = System.Text.RegularExpressions.Regex.Replace(str1t, regexpPatern, " ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                str2t = System.Text.RegularExpressions.Regex.Replace(str2t, regexpPatern, " ", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             }
             
 
@@ -571,19 +571,19 @@ namespace diffPercent
 
             var diffResult = diff.diff_main(bigstr, smallstr);
 
-            int cntEqual = 0;
+            int cntDeleted = 0;
             for (int i = 0; i < diffResult.Count; i++)
             {
                 // Only DELETE runs are counted, because they are the parts of the longer text that
                 // are missing from the shorter one. INSERT runs are ignored.
                 if (diffResult[i].operation == DiffMatchPatch.Operation.DELETE)
-                    cntEqual = cntEqual + diffResult[i].text.Length;
+                    cntDeleted = cntDeleted + diffResult[i].text.Length;
             }
 
             // Returns the share of the longer masked text that is not deleted by the diff. For
             // example, a longer text of 200 characters with 30 deleted characters scores 100 -
             // 30/200*100 = 85. If both masked texts are empty, this is 0/0, which gives NaN.
-            return (100.0 - (Convert.ToDouble(cntEqual) / lenString) * 100);
+            return (100.0 - (Convert.ToDouble(cntDeleted) / lenString) * 100);
 
 
         }
@@ -650,27 +650,27 @@ namespace diffPercent
                 else if (techDebtErrFromBD != null) // Если ДБ не пустая, а мы пытаемся в ней найти
                 {
                     int j = 0;
-                    double maxParead = 0;
-                    string maxParedaeCode=null;
+                    double maxPercent = 0;
+                    string maxPercentCode=null;
                     foreach (techDebtErr rowDB in techDebtErrFromBD) {
                         // Slot 0 holds the "0"/"0" seed from getListError and is never compared.
                         if (j!=0)
                         {
-                            double iParead;
+                            double percent;
 
-                            iParead = diffPercent(row.errText, rowDB.errText);
+                            percent = diffPercent(row.errText, rowDB.errText);
                             // Raw texts that are exactly equal always score 100, whatever the
                             // masking did to them.
                             if (String.Equals(row.errText, rowDB.errText))
                             {
-                                iParead = 100;
+                                percent = 100;
                             }
                             // The comparison is >=, so on a tie the later database row wins. A row
-                            // scoring 0 still sets maxParedaeCode.
-                            if (iParead >= maxParead)
+                            // scoring 0 still sets maxPercentCode.
+                            if (percent >= maxPercent)
                             {
-                                maxParead = iParead;
-                                maxParedaeCode = rowDB.code;
+                                maxPercent = percent;
+                                maxPercentCode = rowDB.code;
 
                             }
                         }
@@ -679,9 +679,9 @@ namespace diffPercent
 
                     // A match is accepted only when the score is strictly above percentTrust. With
                     // the default of 101, no score qualifies and every row is stored as a new
-                    // error. A NaN score never passes the >= test above, so it leaves maxParead
+                    // error. A NaN score never passes the >= test above, so it leaves maxPercent
                     // unchanged.
-                    if (maxParead <= percentTrust)
+                    if (maxPercent <= percentTrust)
                     {
                         // A null code asks the procedure to create a new error. The returned code
                         // is appended so that later rows of the same file can match this text.
@@ -696,13 +696,13 @@ namespace diffPercent
                     {
                         // The row is recorded as another occurrence of the best-matching known
                         // error.
-                        sqlC.addErrText(row.errText, row.count,  maxParedaeCode, row.app);
-                        if (maxParead != 100)
+                        sqlC.addErrText(row.errText, row.count,  maxPercentCode, row.app);
+                        if (maxPercent != 100)
                         {
                             techDebtErrFromBD = sqlC.addTechDebtErr(techDebtErrFromBD, new techDebtErr()
                             {
                                 errText = row.errText,
-                                code = maxParedaeCode
+                                code = maxPercentCode
                             });
                         }
                     }
