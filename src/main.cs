@@ -11,7 +11,7 @@ namespace diffPercent
     class RegexpTemplate
     {
         /// <summary>
-        /// This field is never assigned in the code shown.
+        /// This field is never assigned.
         /// </summary>
         private string TextTemplate;
 
@@ -66,7 +66,7 @@ namespace diffPercent
         OracleConnection con;
 
         long maxIdInQueue = 1;
-        long IdForProperty = 1;
+        long IdForRegexp = 1;
         public connecntionToOracle(string pConnectionString) {
             connectionString = pConnectionString;
             try
@@ -245,20 +245,20 @@ namespace diffPercent
 
                 cmd.Parameters.Add("pFile", OracleDbType.Clob, System.Data.ParameterDirection.Input).Value = ocTextBlock;
 
-                OracleParameter ss = new OracleParameter("pDateLog", OracleDbType.Varchar2);
-                ss.Direction = System.Data.ParameterDirection.Input;
-                cmd.Parameters.Add(ss);
-                ss.Value = pDate;
+                OracleParameter dateLog = new OracleParameter("pDateLog", OracleDbType.Varchar2);
+                dateLog.Direction = System.Data.ParameterDirection.Input;
+                cmd.Parameters.Add(dateLog);
+                dateLog.Value = pDate;
 
-                OracleParameter dd = new OracleParameter("PREFTECHFILE", OracleDbType.Int64);
-                dd.Direction = System.Data.ParameterDirection.Output;
-                cmd.Parameters.Add(dd);
+                OracleParameter refTechFile = new OracleParameter("PREFTECHFILE", OracleDbType.Int64);
+                refTechFile.Direction = System.Data.ParameterDirection.Output;
+                cmd.Parameters.Add(refTechFile);
 
                 try
                 {
                     cmd.ExecuteNonQuery();
                     // idFile links every later addErrText call to this file.
-                    idFile = long.Parse(dd.Value.ToString());
+                    idFile = long.Parse(refTechFile.Value.ToString());
                 }
                 catch (Exception e)
                 {
@@ -282,11 +282,11 @@ namespace diffPercent
                 cmd.CommandText = "Z$DEV_TECH_ERR_I.addTechDebtErr";
                 cmd.BindByName = true;
 
-                    OracleParameter pGet;
-                    pGet = cmd.Parameters.Add("pRefDevTech", OracleDbType.Int64, System.Data.ParameterDirection.InputOutput);
+                    OracleParameter refErr;
+                    refErr = cmd.Parameters.Add("pRefDevTech", OracleDbType.Int64, System.Data.ParameterDirection.InputOutput);
                     // The code is sent in and read back. Null means no known error, and the
                     // procedure returns the code it used.
-                    pGet.Value = pCode;
+                    refErr.Value = pCode;
 
                     OracleParameter pCount = new OracleParameter("pCntErr", OracleDbType.Int64);
                     pCount.Direction = System.Data.ParameterDirection.Input;
@@ -316,7 +316,7 @@ namespace diffPercent
                         cmd.ExecuteNonQuery();
                         // The returned code comes back as a string, and callers keep it as the
                         // error's code.
-                        backCode = pGet.Value.ToString();
+                        backCode = refErr.Value.ToString();
                     }
                     catch (Exception ex)
                     {
@@ -337,7 +337,7 @@ namespace diffPercent
         public int GetTechProperty()
         {
             // If the call fails, the tool exits, so 101 only serves as the initial value.
-            int backCode = 101;
+            int backPercent = 101;
             using (OracleCommand cmd = con.CreateCommand())
             {
                     cmd.CommandType = System.Data.CommandType.StoredProcedure;
@@ -352,7 +352,7 @@ namespace diffPercent
                 {
                     cmd.ExecuteNonQuery();
                     // The value must parse as a short, or the tool exits.
-                    backCode = short.Parse(pPercentTrust.Value.ToString());
+                    backPercent = short.Parse(pPercentTrust.Value.ToString());
                 }
                 catch (Exception ex)
                 {
@@ -366,7 +366,7 @@ namespace diffPercent
 
             }
 
-            return backCode;
+            return backPercent;
 
         }
 
@@ -397,7 +397,7 @@ namespace diffPercent
 
                     OracleParameter idForSearch;
                     idForSearch = cmd.Parameters.Add("pIdForSearch", OracleDbType.Int64, System.Data.ParameterDirection.InputOutput);
-                    idForSearch.Value = IdForProperty;
+                    idForSearch.Value = IdForRegexp;
 
                     OracleParameter regexp;
                     regexp = cmd.Parameters.Add("pRegexpPatern", OracleDbType.Varchar2,32767);
@@ -412,7 +412,7 @@ namespace diffPercent
                         cmd.ExecuteNonQuery();
                         // The cursor is kept in the field, so a second call continues from where
                         // the first one stopped rather than from 1.
-                        IdForProperty = long.Parse(idForSearch.Value.ToString());
+                        IdForRegexp = long.Parse(idForSearch.Value.ToString());
                         notEnd = pIsEnd.Value.ToString() == "1";
 
                         if (notEnd)
